@@ -128,13 +128,13 @@ namespace ZPG_2_Rotacni_teleso
                     renderer.AddTriangle(
                         new OpenGLRenderer.Geometry.Point(
                             new Float3((float)points[ti1, 0], (float)points[ti1, 1], (float)points[ti1, 2]),
-                            new Float3((float)vectorsPoint[ti1, 1], (float)vectorsPoint[ti1, 0], (float)vectorsPoint[ti1, 2]), null),
+                            new Float3((float)vectorsPoint[ti1, 0], (float)vectorsPoint[ti1, 1], (float)vectorsPoint[ti1, 2]), null),
                         new OpenGLRenderer.Geometry.Point(
                             new Float3((float)points[ti2, 0], (float)points[ti2, 1], (float)points[ti2, 2]),
-                            new Float3((float)vectorsPoint[ti2, 1], (float)vectorsPoint[ti2, 0], (float)vectorsPoint[ti2, 2]), null),
+                            new Float3((float)vectorsPoint[ti2, 0], (float)vectorsPoint[ti2, 1], (float)vectorsPoint[ti2, 2]), null),
                         new OpenGLRenderer.Geometry.Point(
                             new Float3((float)points[ti3, 0], (float)points[ti3, 1], (float)points[ti3, 2]),
-                            new Float3((float)vectorsPoint[ti3, 1], (float)vectorsPoint[ti3, 0], (float)vectorsPoint[ti3, 2]), null));
+                            new Float3((float)vectorsPoint[ti3, 0], (float)vectorsPoint[ti3, 1], (float)vectorsPoint[ti3, 2]), null));
                 }
                 renderer.Render();
             }
