@@ -31,7 +31,7 @@ namespace Tests
 			try
 			{
 				// The output is written before the render loop, which runs until the process ends.
-				for (int i = 0; i < 600 && lines.Length < 1 + 80 + 1 + 60; i++)
+				for (int i = 0; i < 600 && lines.Length < 1 + 80 + 1 + 60 && !program.HasExited; i++)
 				{
 					Thread.Sleep(100);
 					if (File.Exists(input + "_out.txt")) lines = File.ReadAllLines(input + "_out.txt");
@@ -39,7 +39,7 @@ namespace Tests
 			}
 			finally
 			{
-				program.Kill();
+				if (!program.HasExited) program.Kill();
 			}
 			string console = program.StandardOutput.ReadToEnd();
 			Assert.Contains("---NACTENE BODY (3)---", console);
