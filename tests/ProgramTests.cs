@@ -10,6 +10,40 @@ namespace Tests
 {
 	public class ProgramTests
 	{
+		static Process Start(string input)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono",
+				"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZPG2Rotacniteleso.exe") + "\" \"" + input + "\"")
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+			};
+			start.EnvironmentVariables["LANG"] = "C";
+			return Process.Start(start);
+		}
+
+		[Fact]
+		public void StartedOnAProfileOfNoPoints_KeepsItsWindowAndWritesNoOutput()
+		{
+			string input = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+			File.WriteAllText(input, "test profile 0");
+			Process program = Start(input);
+			bool loaded = false;
+			program.OutputDataReceived += (s, e) => { if (e.Data == "---NACTENE BODY (0)---") loaded = true; };
+			program.BeginOutputReadLine();
+			try
+			{
+				for (int i = 0; i < 600 && !loaded && !program.HasExited; i++) Thread.Sleep(100);
+				Assert.True(loaded);
+				Assert.False(program.WaitForExit(2000));
+			}
+			finally
+			{
+				if (!program.HasExited) program.Kill();
+			}
+			Assert.False(File.Exists(input + "_out.txt"));
+		}
+
 		[Fact]
 		public void StartedOnAProfile_ListsItsPointsAndWritesTheTrianglesAndPointsOfTheSolid()
 		{
@@ -19,14 +53,7 @@ namespace Tests
 			string input = Path.Combine(dir, "profile.txt");
 			File.WriteAllText(input, "test profile 3 1 -0.5 0.5 0 0.25 0.5");
 
-			ProcessStartInfo start = new ProcessStartInfo("mono",
-				"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZPG2Rotacniteleso.exe") + "\" \"" + input + "\"")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-			};
-			start.EnvironmentVariables["LANG"] = "C";
-			Process program = Process.Start(start);
+			Process program = Start(input);
 			string[] lines = new string[0];
 			try
 			{

@@ -29,15 +29,14 @@ namespace ZPG_2_Rotacni_teleso
             OpenGLRenderer.Renderer renderer = new OpenGLRenderer.Renderer();
 
             #region reading file
-            // Without an argument nothing is loaded, NOT stays 0 and the render loop draws no
-            // triangles.
+            // Without an argument, or when the file can not be read, nothing is loaded, NOT stays
+            // 0 and the render loop draws no triangles.
             if (args.Length == 0)
             {
                 MessageBox.Show("No input arguments.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            else
+            else if (LoadPoints(args[0]))               // load file
             {
-                LoadPoints(args[0]);                    // load file                
                 // NOAP must be set before PointPlace and GetVector use it. Example: 5 loaded
                 // points give 5 * 20 = 100 points and 2 * 20 * 4 = 160 triangles.
                 NOAP = NOP * NOPOC;                     // number of all points - pocet bodu na vsech kruznicich
@@ -145,12 +144,14 @@ namespace ZPG_2_Rotacni_teleso
         /// Load points to an array
         /// </summary>
         /// <param name="inputFile"></param>
-        public static void LoadPoints(string inputFile)
+        /// <returns>false when the file can not be read or holds no points</returns>
+        public static bool LoadPoints(string inputFile)
         {
+            StreamReader file = null;
             try
             {
                 string text;
-                StreamReader file = new StreamReader(inputFile);
+                file = new StreamReader(inputFile);
 
                 text = file.ReadLine();     // read first line
                 // All data is read from the first line: word 2 is the point count, then x and y
@@ -170,13 +171,17 @@ namespace ZPG_2_Rotacni_teleso
                     Console.WriteLine(i + "[" + loadPoints[i, 0] + "; " + loadPoints[i, 1] + "]");
                     index += 2;
                 }
-                file.Close();
+                return NOP > 0;
             }
             catch (Exception e)
             {
-                // After a failure NOP and loadPoints keep their previous values and Main still
-                // goes on with the geometry steps.
+                // After a failure Main skips the geometry steps and the output file.
                 MessageBox.Show("Exception (" + e.Source + "): " + e.Message + "\n" + e.ToString(), "Can not read input file", MessageBoxButtons.OK, MessageBoxIcon.Error);                
+                return false;
+            }
+            finally
+            {
+                if (file != null) file.Close();
             }
         }
         
