@@ -103,9 +103,8 @@ namespace ZPG_2_Rotacni_teleso
                         rotz = RotaceZ(30);                 // rotation around the z axis back
                         modelMatrix.Mult(ref rotz);
                         radians += rotationSpeed;           // addition radians and update 360 stupnu => 360 = 2 Pi, radians = 2 Pi    
-                        // Exact equality with a double; the comparison is made between the float
-                        // sum and 2π.
-                        if (radians == 2 * Math.PI) radians = rotationSpeed;
+                        // The float sum never hits 2π exactly, so it starts again once it passes it.
+                        if (radians >= 2 * Math.PI) radians = rotationSpeed;
 
                         roty = RotaceY(-translationY);      // rotate around the -y axis
                         modelMatrix.Mult(ref roty);
