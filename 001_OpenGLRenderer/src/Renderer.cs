@@ -130,7 +130,7 @@ namespace OpenGLRenderer
 			// With colour material on, each vertex's Color3f feeds the material colour, so lit
 			// triangles keep their per-vertex colours.
 			gl.Enable(EnableCap.COLOR_MATERIAL);
-			gl.Enable(ShadingMode.FLAT);
+			gl.ShadeModel(ShadingMode.FLAT);
 			gl.ShadeModel(ShadingMode.SMOOTH);
 
 			// Set here, the light direction is taken in the identity model-view space, that is,
