@@ -183,14 +183,11 @@ namespace OpenGLRenderer
 				defaultTransformations = true;
 			}
 
-			OpenGL4NET.Matrix m_projection = OpenGL4NET.Matrix.Identity;
-			OpenGL4NET.Matrix m_modelView = OpenGL4NET.Matrix.Identity;
-
 			// Set default setting of m_projection matrix.
-			m_projection = OpenGL4NET.Matrix.Perspective(45.0f, (float)Resolution.Width / Resolution.Height, 0.1f, 100.0f);
+			OpenGL4NET.Matrix m_projection = OpenGL4NET.Matrix.Perspective(45.0f, (float)Resolution.Width / Resolution.Height, 0.1f, 100.0f);
 
 			// Set default setting of m_modelView matrix.
-			m_modelView = OpenGL4NET.Matrix.Translation((float)Math.Sin(Environment.TickCount * 0.0003f) * 0.5f, 0.0f, -2.0f);
+			OpenGL4NET.Matrix m_modelView = OpenGL4NET.Matrix.Translation((float)Math.Sin(Environment.TickCount * 0.0003f) * 0.5f, 0.0f, -2.0f);
 			OpenGL4NET.Matrix tmp = OpenGL4NET.Matrix.Rotation(Environment.TickCount / 128.0f, 1.0f, 0.0f, 0.0f);
 			m_modelView.Mult(ref tmp);
 			tmp = OpenGL4NET.Matrix.Rotation(Environment.TickCount / 64.0f, 0.0f, 1.0f, 0.0f);

@@ -60,16 +60,14 @@ namespace ZPG_2_Rotacni_teleso
 
             #region OpenGl
                         
-            var projMatrix = new OpenGL4NET.Matrix();
-            projMatrix = OpenGL4NET.Matrix.Perspective(50, (float)renderer.Resolution.Width / renderer.Resolution.Height, 0.1f, 100.0f);
+            var projMatrix = OpenGL4NET.Matrix.Perspective(50, (float)renderer.Resolution.Width / renderer.Resolution.Height, 0.1f, 100.0f);
             renderer.SetProjectionMatrix(ref projMatrix);
 
             var modelMatrix = new OpenGL4NET.Matrix();
             modelMatrix.SetIdentity();
             modelMatrix.Translate(0f, -0.5f, -3f);
             
-            var rotz = new Matrix();
-            Matrix roty = new Matrix();
+            Matrix rotz, roty;
 
             float translationY = 0.01f;             // additional rotation step around the y axis
             float rotationSpeed = 0.02f;            // rotation speed of the body
@@ -125,14 +123,14 @@ namespace ZPG_2_Rotacni_teleso
                     ti3 = triangles[i, 1, 2];
                     renderer.AddTriangle(
                         new OpenGLRenderer.Geometry.Point(
-                            new Float3((float)points[ti1, 0], (float)points[ti1, 1], (float)points[ti1, 2]),
-                            new Float3((float)vectorsPoint[ti1, 0], (float)vectorsPoint[ti1, 1], (float)vectorsPoint[ti1, 2]), null),
+                            new Float3(points[ti1, 0], points[ti1, 1], points[ti1, 2]),
+                            new Float3(vectorsPoint[ti1, 0], vectorsPoint[ti1, 1], vectorsPoint[ti1, 2]), null),
                         new OpenGLRenderer.Geometry.Point(
-                            new Float3((float)points[ti2, 0], (float)points[ti2, 1], (float)points[ti2, 2]),
-                            new Float3((float)vectorsPoint[ti2, 0], (float)vectorsPoint[ti2, 1], (float)vectorsPoint[ti2, 2]), null),
+                            new Float3(points[ti2, 0], points[ti2, 1], points[ti2, 2]),
+                            new Float3(vectorsPoint[ti2, 0], vectorsPoint[ti2, 1], vectorsPoint[ti2, 2]), null),
                         new OpenGLRenderer.Geometry.Point(
-                            new Float3((float)points[ti3, 0], (float)points[ti3, 1], (float)points[ti3, 2]),
-                            new Float3((float)vectorsPoint[ti3, 0], (float)vectorsPoint[ti3, 1], (float)vectorsPoint[ti3, 2]), null));
+                            new Float3(points[ti3, 0], points[ti3, 1], points[ti3, 2]),
+                            new Float3(vectorsPoint[ti3, 0], vectorsPoint[ti3, 1], vectorsPoint[ti3, 2]), null));
                 }
                 renderer.Render();
             }
