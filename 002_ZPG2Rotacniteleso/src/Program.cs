@@ -274,22 +274,22 @@ namespace ZPG_2_Rotacni_teleso
         {
             vectors = new float[NOT, 3];  // [NOT: xyz], normal vector for each triangle
             int ti1, ti2, ti3;
-            float[] vectA_2, vectB_2;
+            float[] vectA, vectB;
             float x, y, z;
             for(int i = 0; i < NOT; i++)
             {
                 ti1 = triangles[i, 1, 0];
                 ti2 = triangles[i, 1, 1];
                 ti3 = triangles[i, 1, 2];
-                vectA_2 = GetVector(ti1, ti2); // vector xyz from ti2 to ti1
-                vectB_2 = GetVector(ti1, ti3);
+                vectA = GetVector(ti1, ti2); // vector xyz from ti2 to ti1
+                vectB = GetVector(ti1, ti3);
 
                 // Cross product of the two edge vectors, left unnormalised; its length is twice
                 // the triangle's area, so larger triangles weigh more when summed into point
                 // normals.
-                x = vectA_2[1] * vectB_2[2] - vectA_2[2] * vectB_2[1];
-                y = vectA_2[2] * vectB_2[0] - vectA_2[0] * vectB_2[2];
-                z = vectA_2[0] * vectB_2[1] - vectA_2[1] * vectB_2[0];
+                x = vectA[1] * vectB[2] - vectA[2] * vectB[1];
+                y = vectA[2] * vectB[0] - vectA[0] * vectB[2];
+                z = vectA[0] * vectB[1] - vectA[1] * vectB[0];
 
                 vectors[i, 0] = x;
                 vectors[i, 1] = y;
